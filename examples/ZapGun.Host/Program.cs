@@ -27,7 +27,7 @@ public static class Program
         level.Hold(true);
         float scan = Plugin.ScanSeconds.Value;
         level.Run(scan / 2f, true);
-        Say($"scanning: \"{sfx.oneShots.Last().name}\" playing {sfx.isPlaying}, shake {level.Shake.strength:0.00}, nobody frozen: {runt.freezeTime + brute.freezeTime == 0f}");
+        Say($"scanning: \"{sfx.oneShots.Last().name}\" ({sfx.oneShots.Last().length:0.00} s long) playing {sfx.isPlaying}, shake {level.Shake.strength:0.00}, nobody frozen: {runt.freezeTime + brute.freezeTime == 0f}");
         level.Run(0.1f, false);
         level.Run(scan / 2f + 0.1f, true);
         Say($"released mid-scan and pressed again: after another {scan / 2f + 0.1f:0.00} s still no lock: {runt.freezeTime == 0f}");
