@@ -322,7 +322,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
     }
 
     public class Collider : Component
@@ -356,7 +355,7 @@ namespace UnityEngine
                     if (c <= 0f || disc < 0f) continue;
                     float t = -b - (float)Math.Sqrt(disc);
                     if (t < 0f || t > maxDistance) continue;
-                    hits.Add(new RaycastHit { collider = s, distance = t, point = origin + d * t });
+                    hits.Add(new RaycastHit { collider = s, distance = t });
                 }
             return hits.ToArray();
         }
@@ -431,7 +430,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         private bool playing;
-        public int plays;
 
         // Stops when its object is deactivated.
         public bool isPlaying { get { return playing && gameObject.activeInHierarchy; } }
@@ -439,10 +437,7 @@ namespace UnityEngine
         public void Play(bool withChildren = true)
         {
             foreach (ParticleSystem p in withChildren ? gameObject.GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
-            {
                 p.playing = true;
-                p.plays++;
-            }
         }
     }
 

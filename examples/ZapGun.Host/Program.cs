@@ -6,12 +6,10 @@ using ZapGun;
 // Plays the host: loads the plug-in, builds a singleplayer level, and drives the gun frame by frame.
 public static class Program
 {
-    private static Level level;
-
     public static void Main()
     {
         Level.LoadPlugin();
-        level = new Level();
+        var level = new Level();
         Enemy runt = level.AddEnemy("Runt", EnemyType.Light, new Vector3(0.4f, 1.5f, 6f), 201);
         Enemy brute = level.AddEnemy("Brute", EnemyType.Heavy, new Vector3(-1.5f, 1.5f, 7f), 202);
         ZapController zap = level.Begin();
