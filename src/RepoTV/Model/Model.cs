@@ -156,7 +156,7 @@ namespace RepoTV.Model {
       float bodyCY = BodyCenterY;
       float frontZ = FrontZ;
       RoundedBox(m, new V3(0, bodyCY, 0f),
-                 new V3(0.72f / 2f, 0.48f / 2f, FrontDepth / 2f), Corner, 4,
+                 new V3(Width / 2f, Height / 2f, FrontDepth / 2f), Corner, 4,
                  f => f == Face.Front ? TvTexture.FrontPanel : TvTexture.Plastic);
 
       // Rear hood: two lofts tapering back to a vented cap.
@@ -181,8 +181,7 @@ namespace RepoTV.Model {
                 new V3(0, 1, 0.12f).Normalized, TvTexture.TopVents);
 
       // ----- Bezel + recessed screen on the upper front panel. -----
-      float bcz = frontZ;
-      var bezelC = new V3(ScreenCx, bodyCY + 0.035f, bcz);
+      var bezelC = new V3(ScreenCx, bodyCY + ScreenCy, frontZ);
       float bHw = ScreenHalfW + 0.042f, bHh = ScreenHalfH + 0.042f;            // outer = 0.247/0.207, total 0.494/0.414
       float oHw = ScreenHalfW + 0.022f, oHh = ScreenHalfH + 0.022f;            // opening 0.227/0.187 — 22 mm gray margin
       // The lip starts 2 mm behind the front face, so its base is buried in the body.
@@ -207,7 +206,7 @@ namespace RepoTV.Model {
       if (includeControls) {
         // Every Control value gets a mesh here, and ControlPos places any value it doesn't list at
         // the Power spot.
-        foreach (Control c in (Control[])Enum.GetValues(typeof(Control))) {
+        foreach (Control c in Enum.GetValues(typeof(Control))) {
           var cm = BuildControl(c);
           Append(m, cm, ControlPos(c));
         }
@@ -258,8 +257,8 @@ namespace RepoTV.Model {
       // without end caps.
       int[] near = new int[seg + 1], far = new int[seg + 1];
       for (int i = 0; i <= seg; i++) {
-        double a2 = i * 2 * Math.PI / seg;
-        V3 n = side1 * (float)Math.Cos(a2) + side2 * (float)Math.Sin(a2);
+        double angle = i * 2 * Math.PI / seg;
+        V3 n = side1 * (float)Math.Cos(angle) + side2 * (float)Math.Sin(angle);
         near[i] = m.AddVertex(a + n * radius,                 n, uv.Map((float)i / seg, 0));
         far[i] = m.AddVertex(b + n * radius,                 n, uv.Map((float)i / seg, 1));
       }
@@ -306,7 +305,7 @@ namespace RepoTV.Model {
         for (int i = seg; i >= 0; i--) list.Add(half - (half - inn) * (float)(1 - Math.Cos(i * Math.PI / 2 / seg)));
         return list.ToArray();
       }
-      void Face_(Face f, V3 n, Func<float, float, V3> pt, float[] us, float[] vs, float uHalf, float vHalf) {
+      void AddFace(Face f, V3 n, Func<float, float, V3> pt, float[] us, float[] vs, float uHalf, float vHalf) {
         var uv = uvFor(f);
         var idx = new int[us.Length, vs.Length];
         for (int i = 0; i < us.Length; i++)
@@ -324,17 +323,17 @@ namespace RepoTV.Model {
           for (int j = 0; j < vs.Length - 1; j++)
             m.Quad(0, idx[i, j], idx[i + 1, j], idx[i + 1, j + 1], idx[i, j + 1]);
       }
-      Face_(Face.Front, new V3(0, 0, +1),
+      AddFace(Face.Front, new V3(0, 0, +1),
             (u, v) => new V3(-u, v, h.z), U(h.x, inner.x), U(h.y, inner.y), h.x, h.y);
-      Face_(Face.Back, new V3(0, 0, -1),
+      AddFace(Face.Back, new V3(0, 0, -1),
             (u, v) => new V3(+u, v, -h.z), U(h.x, inner.x), U(h.y, inner.y), h.x, h.y);
-      Face_(Face.Right, new V3(+1, 0, 0),
+      AddFace(Face.Right, new V3(+1, 0, 0),
             (u, v) => new V3(h.x, v, u), U(h.z, inner.z), U(h.y, inner.y), h.z, h.y);
-      Face_(Face.Left, new V3(-1, 0, 0),
+      AddFace(Face.Left, new V3(-1, 0, 0),
             (u, v) => new V3(-h.x, v, -u), U(h.z, inner.z), U(h.y, inner.y), h.z, h.y);
-      Face_(Face.Top, new V3(0, +1, 0),
+      AddFace(Face.Top, new V3(0, +1, 0),
             (u, v) => new V3(u, h.y, -v), U(h.x, inner.x), U(h.z, inner.z), h.x, h.z);
-      Face_(Face.Bottom, new V3(0, -1, 0),
+      AddFace(Face.Bottom, new V3(0, -1, 0),
             (u, v) => new V3(u, -h.y, v), U(h.x, inner.x), U(h.z, inner.z), h.x, h.z);
     }
 
@@ -348,12 +347,10 @@ namespace RepoTV.Model {
       // The loop runs to n so the seam vertex is duplicated with t = 1, letting UVs wrap without a
       // jump.
       for (int i = 0; i <= n; i++) {
-        V3 oa;
-        V3 aP = a.Point(i % n, out oa);
-        V3 nb;
-        V3 bP = b.Point(i % n, out nb);
+        V3 aP = a.Point(i % n, out V3 oa);
+        V3 bP = b.Point(i % n, out _);
         // Surface normal from the band direction crossed with the ring tangent.
-        V3 dir = (bP - aP);
+        V3 dir = bP - aP;
         // This is the ring tangent, which assumes rings lie parallel to XY. Crossing it with the
         // band direction gives a normal across the band, which is then turned to face outward.
         V3 ns = V3.Cross(new V3(0, 0, 1), oa);
@@ -372,14 +369,12 @@ namespace RepoTV.Model {
       int count = r.Count;
       var idx = new int[count];
       for (int i = 0; i < count; i++) {
-        V3 p2;
-        V3 outs;
-        p2 = r.Point(i, out outs);
-        float v = (p2.x - r.C.x) / (2 * r.Hw) + 0.5f;
+        V3 p = r.Point(i, out _);
+        float v = (p.x - r.C.x) / (2 * r.Hw) + 0.5f;
         // The horizontal texture coordinate is mirrored for caps facing +z.
         if (normal.z > 0) v = 1 - v;
-        idx[i] = m.AddVertex(p2, normal,
-            uv.Map(v, (p2.y - r.C.y) / (2 * r.Hh) + 0.5f));
+        idx[i] = m.AddVertex(p, normal,
+            uv.Map(v, (p.y - r.C.y) / (2 * r.Hh) + 0.5f));
       }
       for (int i = 0; i < count; i++) m.Tri(0, c, idx[i], idx[(i + 1) % count]);
     }
@@ -394,7 +389,6 @@ namespace RepoTV.Model {
       V3 normal = new V3(0, 0, 1);
       var iIdx = new int[count]; var oIdx = new int[count];
       for (int i = 0; i < count; i++) {
-        V3 _;
         iIdx[i] = m.AddVertex(inner.Point(i, out _), normal, uv.Map(i / (float)count, 0));
         oIdx[i] = m.AddVertex(outer.Point(i, out _), normal, uv.Map(i / (float)count, 1));
       }
@@ -447,12 +441,12 @@ namespace RepoTV.Model {
           float u = -1f + 2f * i / N;
           float v = -1f + 2f * j / N;
           float r = Math.Max(Math.Abs(u), Math.Abs(v));
-          // Squircle remap with exponent 6. r is the point's square (max) radius and sin2 its
-          // 6-norm, so r/sin2 pulls grid points onto rounded contours. At the corner u = v = 1 the
+          // Squircle remap with exponent 6. r is the point's square (max) radius and norm6 its
+          // 6-norm, so r/norm6 pulls grid points onto rounded contours. At the corner u = v = 1 the
           // factor is 1/2^(1/6) ≈ 0.891; on edge midpoints it is 1.
-          float sin2 = (float)Math.Pow(Math.Pow(Math.Abs(u), 6) + Math.Pow(Math.Abs(v), 6), 1.0 / 6);
+          float norm6 = (float)Math.Pow(Math.Pow(Math.Abs(u), 6) + Math.Pow(Math.Abs(v), 6), 1.0 / 6);
           // At the grid center both norms are 0, hence the guard.
-          float sf = sin2 > 1e-6f ? r / sin2 : 1f;
+          float sf = norm6 > 1e-6f ? r / norm6 : 1f;
           float su = u * sf, sv = v * sf;
           float rr = (su * su + sv * sv) / 2f;
           // Paraboloid height: the full bulge at the center, half of it at edge midpoints, and
@@ -506,10 +500,10 @@ namespace RepoTV.Model {
       Id = 1,
       Pos = FlatGeometry.ControlPos,
       BuildControl = FlatGeometry.BuildControl,
-      HitRadius = c => c == TvGeometry.Control.Brightness ? 0.027999999f : FlatGeometry.ControlHitRadius(c),
+      HitRadius = c => c == TvGeometry.Control.Brightness ? 0.020f * FlatGeometry.Scale : FlatGeometry.ControlHitRadius(c),
       LedPos = FlatGeometry.LedPos,
       SliderHalfTravel = 0.084f,
-      ControlScale = 1.4f,
+      ControlScale = FlatGeometry.Scale,
       SpeakerPos = new V3(0f, FlatGeometry.ScreenCy, 0f),
       RenderWidth = 1280, RenderHeight = 720,
     };
