@@ -19,7 +19,7 @@ namespace RepoTV.Model {
     public const float Corner = 0.035f;
 
     // Screen geometry, stretched to fill the bezel opening.
-    public const float ScreenCx = 0.10500002f;
+    public const float ScreenCx = 0.105f;
     public const float ScreenCy = 0.035f;
     public const float ScreenHalfW = 0.205f;
     public const float ScreenHalfH = 0.165f;
@@ -166,11 +166,11 @@ namespace RepoTV.Model {
       float bodyRearZ = rearRimZ - BackDepth;
       Loft(m,
           new Ring(new V3(0,     bodyCY - 0.005f, rearRimZ),       FrontDepth, BackDepth, 0.050f),
-          new Ring(new V3(0,     bodyCY - 0.020f, rearRimZ - 0.11000001f), 0.235f,      0.170f,      0.050f),
+          new Ring(new V3(0,     bodyCY - 0.020f, rearRimZ - 0.11f), 0.235f,      0.170f,      0.050f),
           TvTexture.Plastic);
       // This loft starts on the first loft's end ring so the two bands meet without a gap.
       Loft(m,
-          new Ring(new V3(0,     bodyCY - 0.020f, rearRimZ - 0.11000001f), 0.235f,      0.170f,      0.050f),
+          new Ring(new V3(0,     bodyCY - 0.020f, rearRimZ - 0.11f), 0.235f,      0.170f,      0.050f),
           new Ring(new V3(0,     bodyCY - 0.035f, bodyRearZ),        0.150f,      0.105f,      0.045f),
           TvTexture.Plastic);
       Cap(m, new Ring(new V3(0, bodyCY - 0.035f, bodyRearZ), 0.150f, 0.105f, 0.045f),
@@ -197,7 +197,7 @@ namespace RepoTV.Model {
       // seen from inside.
       Loft(m,
           new Ring(bezelC + new V3(0, 0, 0.020f), oHw, oHh, 0.040f),
-          new Ring(bezelC + new V3(0, 0, 0.0039999997f), ScreenHalfW + 0.004f, ScreenHalfH + 0.004f, 0.035f),
+          new Ring(bezelC + new V3(0, 0, 0.004f), ScreenHalfW + 0.004f, ScreenHalfH + 0.004f, 0.035f),
           TvTexture.Bezel, inward: true);
       // Each screen half extent is 4 mm larger than the recess's back ring.
       Screen(m, bezelC + new V3(0, 0, 0.003f), ScreenHalfW + 0.008f, ScreenHalfH + 0.008f, 0.012f);
@@ -236,7 +236,7 @@ namespace RepoTV.Model {
       }
 
       // ----- Feet — 4 charcoal pads, oversized so they're unmistakable -----
-      float fx = 0.29000002f, fz = 0.10000001f;
+      float fx = 0.29f, fz = 0.1f;
       foreach (var fp in new[] { new V3(-fx, 0, fz), new V3(fx, 0, fz), new V3(-fx * 0.8f, 0, -fz), new V3(+fx * 0.8f, 0, -fz) }) {
         // The pads span y 0 to 0.033, reaching 8 mm into the body above FootHeight; the rear pair
         // sits at x ±0.232.
