@@ -369,13 +369,13 @@ namespace ZapGun
 
             zapTime += Time.deltaTime;
             // The wobble ramps linearly from nothing to full over the first 0.5 s of a zap.
-            float targetStrength = Mathf.Clamp01(zapTime / 0.5f);
+            float ramp = Mathf.Clamp01(zapTime / 0.5f);
             float t = Time.time * 0.85f;
             // Noise is mapped to ±75 horizontally and ±45 vertically. Scaling by deltaTime makes
             // the drift rate independent of frame rate.
             float x = (Mathf.PerlinNoise(t, seedX) - 0.5f) * 2f * 75f;
             float y = (Mathf.PerlinNoise(seedY, t) - 0.5f) * 2f * 45f;
-            float power = mag * TargetWeight * targetStrength * Time.deltaTime;
+            float power = mag * TargetWeight * ramp * Time.deltaTime;
             CameraAim.Instance.AdditiveAimX(x * power);
             CameraAim.Instance.AdditiveAimY(y * power);
         }
@@ -643,8 +643,7 @@ namespace ZapGun
                     // sparkTimer is zeroed in StartLocal, so sparks burst at once, then every 0.35
                     // s.
                     sparkTimer = 0.35f;
-                    ParticleSystem[] ps = impact.GetComponentsInChildren<ParticleSystem>(true);
-                    foreach (ParticleSystem system in ps)
+                    foreach (ParticleSystem system in impact.GetComponentsInChildren<ParticleSystem>(true))
                         system.Play(true);
                 }
             }
@@ -659,7 +658,7 @@ namespace ZapGun
                 float flash = 0.6f + 0.4f * Mathf.Sin(Time.time * 10f);
                 // The glow stays fully hot and flashing until the last second of overheat, then
                 // fades to white. flash runs from 0.2 to 1.0.
-                float heat = Mathf.Clamp01(overheat / 1f);
+                float heat = Mathf.Clamp01(overheat);
                 mpb.SetColor("_EmissionColor", Color.Lerp(Color.white * 1.6f,
                     new Color(4.0f, 0.35f, 0.1f) * flash, heat));
             }
