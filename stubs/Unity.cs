@@ -316,7 +316,7 @@ namespace UnityEngine
         }
     }
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { Ignore }
 
     public struct RaycastHit
     {
@@ -326,20 +326,17 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
-        public bool isTrigger;
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center;
         public float radius = 0.5f;
     }
 
     public static class Physics
     {
         // Every sphere the ray enters within maxDistance; a ray that starts inside a sphere misses it.
-        // All colliders sit on one layer, so the mask is not read.
+        // All colliders sit on one layer and none is a trigger, so the mask and the trigger rule are not read.
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask,
             QueryTriggerInteraction queryTriggerInteraction)
         {
@@ -348,8 +345,7 @@ namespace UnityEngine
             foreach (GameObject g in StandIn.Scene.Where(o => o.activeInHierarchy))
                 foreach (SphereCollider s in g.components.OfType<SphereCollider>())
                 {
-                    if (!s.enabled || (s.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore)) continue;
-                    Vector3 oc = origin - (s.transform.position + s.center);
+                    Vector3 oc = origin - s.transform.position;
                     float b = Vector3.Dot(oc, d), c = Vector3.Dot(oc, oc) - s.radius * s.radius;
                     float disc = b * b - c;
                     if (c <= 0f || disc < 0f) continue;

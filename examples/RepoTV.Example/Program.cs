@@ -22,7 +22,7 @@ static class Program {
     foreach (int id in new[] { 0, 1 }) {
       TvLayout l = TvLayout.Get(id);
       Console.WriteLine($"Layout {l.Id}: render {l.RenderWidth} x {l.RenderHeight}, scale {l.ControlScale}, slider travel {l.SliderHalfTravel:0.000}");
-      foreach (TvGeometry.Control c in (TvGeometry.Control[])Enum.GetValues(typeof(TvGeometry.Control)))
+      foreach (TvGeometry.Control c in Enum.GetValues(typeof(TvGeometry.Control)))
         Console.WriteLine($"  {c,-11} at {F(l.Pos(c))}, hit radius {l.HitRadius(c):0.000}, mesh {l.BuildControl(c).Positions.Count} vertices");
       Console.WriteLine($"  LED at {F(l.LedPos)}, speaker at {F(l.SpeakerPos)}");
     }
